@@ -1,4 +1,5 @@
 using Galrolor.Quamevel.HometaxPDF.common;
+using Zalvinor.Quamevel.Log;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
