@@ -36,7 +36,7 @@ namespace Zalvinor.Quamevel.YETax.Starter
             AES.IV = iv;
             AES.Mode = System.Security.Cryptography.CipherMode.CBC;
             AES.Padding = System.Security.Cryptography.PaddingMode.PKCS7;
-            AES.Key = System.Text.Encoding.UTF8.GetBytes("REPLACE_WITH_32_BYTE_SECRET_KEY!");
+            AES.Key = System.Text.Encoding.UTF8.GetBytes("AES_KEY_PLACEHOLDER_32_BYTES____");
 
             var decrypt = AES.CreateDecryptor();
             byte[] xBuff = null;
