@@ -103,7 +103,7 @@ namespace Zalvinor.Quamevel.YETax
         {
             try
             {
-                return string.Format(@"{0}", Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)[0]);
+                return string.Format(@"{0}", (Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "C")[0]);
             }
             catch (Exception ex)
             {
