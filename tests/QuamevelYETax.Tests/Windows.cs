@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace QuamevelYETax.Tests
 {
