@@ -346,6 +346,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                                     if (int.Parse(endDt) < int.Parse(node.Attributes["dtyEndDt"].Value))
                                     {
                                         empNode = node;
+                                        endDt = node.Attributes["dtyEndDt"].Value;
                                     }
                                 }
                                 if (docResid != null && !string.IsNullOrEmpty(docResid.InnerText) && empNode != null)

@@ -29,7 +29,7 @@ namespace QuamevelYETax.Tests
         {
             foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
             {
-                if (f.Visible && f.GetType().Namespace != "Galrolor.Quamevel.HometaxPDF" || f is Galrolor.Quamevel.HometaxPDF.GridDlg)
+                if (f.Visible && !f.InvokeRequired)
                 {
                     if (seen.Add(f))
                     {
@@ -60,6 +60,30 @@ namespace QuamevelYETax.Tests
                 }
             }
             return all;
+        }
+
+        /// <summary>
+        /// A person's answer: types fileNames into a file picker, then presses Open or OK; other windows are closed.
+        /// </summary>
+        public static Action<Form> Press(string fileNames = null)
+        {
+            return f =>
+            {
+                ComboBox name = All(f).OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown && c.GetType() == typeof(ComboBox));
+                if (name != null && fileNames != null)
+                {
+                    name.Text = fileNames;
+                }
+                Button ok = All(f).OfType<Button>().FirstOrDefault(b => b.Text == "Open" || b.Text == "OK");
+                if (ok != null)
+                {
+                    ok.PerformClick();
+                }
+                else
+                {
+                    f.Close();
+                }
+            };
         }
 
         public static IEnumerable<Control> All(Control parent)
