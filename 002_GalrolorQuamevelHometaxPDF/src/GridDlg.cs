@@ -8,7 +8,7 @@ namespace Galrolor.Quamevel.HometaxPDF
     /// </summary>
     public class GridDlg : Form
     {
-        private DataGridView grid = new DataGridView() { Dock = DockStyle.Fill, AutoGenerateColumns = false, ReadOnly = true, AllowUserToAddRows = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells };
+        private DataGridView grid = new DataGridView() { Dock = DockStyle.Fill, AutoGenerateColumns = false, ReadOnly = true, AllowUserToAddRows = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill };
 
         public GridDlg()
         {
