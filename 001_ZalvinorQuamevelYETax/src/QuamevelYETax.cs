@@ -65,7 +65,7 @@ namespace Zalvinor.Quamevel.YETax
 
                     ProcessStartInfo psi = new ProcessStartInfo();
                     psi.FileName = string.Format("{0}:\\Zalvinor\\Quamevel\\QuamevelYETax\\QuamevelYETax2.exe", QuamevelYETaxUtil.systemDrive);
-                    psi.WorkingDirectory = string.Format("{0}:\\Zalvinor\\QuamevelYETax\\QuamevelYETax", QuamevelYETaxUtil.systemDrive);
+                    psi.WorkingDirectory = string.Format("{0}:\\Zalvinor\\Quamevel\\QuamevelYETax", QuamevelYETaxUtil.systemDrive);
                     Process.Start(psi);
                     break;
                   case "ViewHometaxPDF": 

@@ -1625,7 +1625,9 @@ namespace Galrolor.Quamevel.HometaxPDF
                 MessageBox.Show(filepath + "\r\n파일이 존재하지 않습니다.");
                 return;
             }
-            System.Diagnostics.Process.Start(filepath);
+            // Mono 의 셸 실행은 데스크톱 뷰어를 띄우지 못하므로 Linux 에서는 xdg-open 으로 연다.
+            bool unix = Environment.OSVersion.Platform == PlatformID.Unix;
+            System.Diagnostics.Process.Start(unix ? "xdg-open" : filepath, unix ? "\"" + filepath + "\"" : "");
         }
     }
 }
