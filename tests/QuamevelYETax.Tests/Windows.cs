@@ -27,7 +27,16 @@ namespace QuamevelYETax.Tests
 
         private void Look()
         {
-            foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+            List<Form> open;
+            try
+            {
+                open = Application.OpenForms.Cast<Form>().ToList();
+            }
+            catch (InvalidOperationException)
+            {
+                return; // the progress window's thread changed the list meanwhile: look again at the next tick
+            }
+            foreach (Form f in open)
             {
                 if (f.Visible && !f.InvokeRequired)
                 {
