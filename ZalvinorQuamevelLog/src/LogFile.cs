@@ -18,9 +18,10 @@ namespace Zalvinor.Quamevel.Log
         {
             lock (sync)
             {
+                DateTime now = DateTime.Now;
                 Directory.CreateDirectory(Folder);
-                string path = Path.Combine(Folder, string.Format("{0}_{1:yyyyMMdd}.log", Name, DateTime.Now));
-                File.AppendAllText(path, string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2}{3}", DateTime.Now, level, message, Environment.NewLine), Encoding.UTF8);
+                string path = Path.Combine(Folder, string.Format("{0}_{1:yyyyMMdd}.log", Name, now));
+                File.AppendAllText(path, string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2}{3}", now, level, message, Environment.NewLine), Encoding.UTF8);
             }
         }
     }
