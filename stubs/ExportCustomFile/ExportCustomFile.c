@@ -60,7 +60,9 @@ static int from_bytes(const unsigned char *data, int length, const char *passwor
 {
     GError *error = NULL;
     GBytes *bytes = g_bytes_new(data, length);
-    PopplerDocument *doc = poppler_document_new_from_bytes(bytes, password, &error);
+    GInputStream *stream = g_memory_input_stream_new_from_bytes(bytes);
+    PopplerDocument *doc = poppler_document_new_from_stream(stream, length, password, NULL, &error);
+    g_object_unref(stream);
     g_bytes_unref(bytes);
     return extract(doc, error, name, buffer);
 }

@@ -36,8 +36,11 @@ namespace QuamevelYETax.Tests
         public void SaysWhatIsWrongWithThePdf()
         {
             string error;
-            Assert.Null(manager.ConvertPdfToXml(Pdf.Make(Folder, "locked.pdf", Xml, "pw1234"), "wrong", out error));
+            string locked = Pdf.Make(Folder, "locked.pdf", Xml, "pw1234");
+            Assert.Null(manager.ConvertPdfToXml(locked, "wrong", out error));
             Assert.Equal("비밀번호가 틀립니다.", error);
+            Assert.Equal("", manager.ConvertPdfToXml(File.ReadAllBytes(locked), "wrong", out error));
+            Assert.Equal("", error);
             Assert.Null(manager.ConvertPdfToXml(Pdf.Plain(Folder, "plain.pdf"), "", out error));
             Assert.Equal("국세청에서 발급된 전자문서가 아닙니다.", error);
             Assert.Null(manager.ConvertPdfToXml(Path.Combine(Folder, "missing.pdf"), "", out error));
