@@ -919,7 +919,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                             {
                                 json = hometaxPdfManager.ConvertXmlToJson(xmlBytes, _taxFormCodeList, out error);
                                 Log.Fatal(sfile_name);
-                                Log.Fatal(json);
+                                Log.Fatal("******Json Length : " + json.Length);
                                 if (!string.IsNullOrEmpty(json))
                                 {
                                     xml_sum.Add(sfile_name, json);
@@ -1044,7 +1044,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                 if (string.IsNullOrEmpty(err_str))
                 {
                     Log.Fatal(pdfData.file_name);
-                    Log.Fatal(xml);
+                    Log.Fatal("******Json Length : " + xml.Length);
                     xml_sum.Add(pdfData.file_name, xml);
                 }
                 else
@@ -1234,7 +1234,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                 if (string.IsNullOrEmpty(errString))
                 {
                     Log.Fatal(filename);
-                    Log.Fatal(xml);
+                    Log.Fatal("******Json Length : " + xml.Length);
                 }
             }
             return xml;

@@ -51,6 +51,7 @@ namespace QuamevelYETax.Tests
             Assert.Equal("전송성공", (string)Requests("swym0112/pdf/status/").Single()["form"]["cd_error"]);
             Assert.Equal(new[] { "0", "2" }, Noti().Distinct().ToArray());
             Assert.Contains("filepath=" + other, File.ReadAllText(Ini));
+            Assert.DoesNotContain("9001011234567", LogText());
         }
 
         [Fact]
@@ -79,6 +80,7 @@ namespace QuamevelYETax.Tests
             JObject[] statuses = Requests("swym0112/pdf/status/");
             Assert.Equal("전송성공", (string)statuses.Single(r => (string)r["form"]["cd_emp"] == "E01")["form"]["cd_error"]);
             Assert.Equal("해당 사원에 대한 데이터가 없습니다.", (string)statuses.Single(r => (string)r["form"]["cd_emp"] == "E03")["form"]["cd_error"]);
+            Assert.DoesNotContain("9001011234567", LogText());
 
             Directory.CreateDirectory(Path.Combine(Folder, "empty"));
             Assert.Contains("해당경로에 PDF파일이 없습니다.다시 확인 바랍니다.", RunWith(param, "[swym0112]\nfolderpath=" + Path.Combine(Folder, "empty")));

@@ -5,6 +5,7 @@ using System.Net;
 using Galrolor.Quamevel.HometaxPDF;
 using Newtonsoft.Json.Linq;
 using YETaxApiServer;
+using Zalvinor.Quamevel.Log;
 
 namespace QuamevelYETax.Tests
 {
@@ -19,7 +20,16 @@ namespace QuamevelYETax.Tests
 
         protected ServerRun()
         {
+            QuamevelLog.initLogger("HometaxPDF", Folder, Folder);
             Server.Start();
+        }
+
+        /// <summary>
+        /// What the run logged today, in the test's own folder.
+        /// </summary>
+        protected string LogText()
+        {
+            return File.ReadAllText(Path.Combine(Folder, "HometaxPDF_" + DateTime.Now.ToString("yyyyMMdd") + ".log"));
         }
 
         /// <summary>

@@ -20,6 +20,7 @@ namespace QuamevelYETax.Tests
 
             Assert.Equal("9001011234567", (string)Held("1001", "E01", 0, "hong.pdf")["doc"][0]["resid"]);
             Assert.Equal("1", (string)Requests("yetax/pdf/agent/result/").Single()["form"]["ty_result"]);
+            Assert.DoesNotContain("9001011234567", LogText());
         }
 
         [Fact]
