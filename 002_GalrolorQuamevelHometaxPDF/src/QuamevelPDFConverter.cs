@@ -506,8 +506,7 @@ namespace Galrolor.Quamevel.HometaxPDF
 
             StringBuilder sb = new StringBuilder();
 
-            // The leading '?' makes CombineUrl skip adding a '/', because lastUrl then neither is
-            // empty nor starts with '/'.
+            // The query goes right after apiURL, so the requested path stays the signed one.
             sb.Append("?");
 
             foreach (KeyValuePair<string, JToken> pair in jObject)
@@ -515,7 +514,7 @@ namespace Galrolor.Quamevel.HometaxPDF
 
             sb.Length--;
 
-            apiURL = CombineUrl(apiURL, sb.ToString());
+            apiURL += sb.ToString();
 
             try
             {

@@ -36,6 +36,15 @@ namespace QuamevelYETax.Tests
             Assert.Empty(Requests("yetax/pdf/agent/"));
         }
 
+        [Fact]
+        public void GetRequestsThePathItSigns()
+        {
+            object web = Activator.CreateInstance(typeof(Galrolor.Quamevel.HometaxPDF.QuamevelHometaxPDF).Assembly.GetType("Galrolor.Quamevel.HometaxPDF.QuamevelWebManager"));
+            web.GetType().GetMethod("API_GET").Invoke(web, new object[] { Api + "swym0112/getdata/get_emp_fam", new JObject(new JProperty("cno", "1001")), "sign", "token", "1001" });
+
+            Assert.Equal("/api/swym0112/getdata/get_emp_fam", (string)Server.State["requests"].Single()["path"]);
+        }
+
         private JObject Batch(string menu, string zipPassword)
         {
             string zip = Path.Combine(Folder, "batch.zip");
