@@ -962,7 +962,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                                 SendNoti(web_manager, 2);
                                 throw new Exception("PDF -> JSON 변환과정에서 오류가 발생하였습니다.");
                             }
-                            else if (string.IsNullOrEmpty(xml))
+                            else if (xml_sum.Count == 0)
                             {
                                 SendNoti(web_manager, 2);
                                 throw new Exception("PDF -> JSON 변환된 데이터가 없습니다.");

@@ -52,6 +52,10 @@ namespace QuamevelYETax.Tests
             Assert.Equal(new[] { "0", "2" }, Noti().Distinct().ToArray());
             Assert.Contains("filepath=" + other, File.ReadAllText(Ini));
             Assert.DoesNotContain("9001011234567", LogText());
+
+            RunWith(Swym0112("single", "Chk2"), "[swym0112]\nfilepath=" + other, "j101.pdf");
+            Assert.Single(Requests("swym0112/pdf/agent/"));
+            Assert.Equal("PDF -> JSON 변환된 데이터가 없습니다.", (string)Requests("swym0112/pdf/status/").Last()["form"]["cd_error"]);
         }
 
         [Fact]
