@@ -423,10 +423,10 @@ namespace Galrolor.Quamevel.HometaxPDF
 
                 webRequest.UserAgent = API_USER_AGENT;
 
-                Stream dataStream = webRequest.GetRequestStream();
-
-                dataStream.Write(sendData, 0, sendData.Length);
-                dataStream.Close();
+                using (Stream dataStream = webRequest.GetRequestStream())
+                {
+                    dataStream.Write(sendData, 0, sendData.Length);
+                }
 
                 using (HttpWebResponse response = webRequest.GetResponse() as HttpWebResponse)
                 {
