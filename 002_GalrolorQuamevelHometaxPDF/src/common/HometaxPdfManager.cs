@@ -185,7 +185,7 @@ namespace Galrolor.Quamevel.HometaxPDF.common
 
             string str = Encoding.UTF8.GetString(xmlBuffer);
 
-            str.Replace("\n", "\r\n");
+            str = str.Replace("\n", "\r\n");
 
             XmlDocument xmlDoc = new XmlDocument();
             // A null resolver stops external entities and DTDs from being fetched while parsing.
@@ -293,7 +293,7 @@ namespace Galrolor.Quamevel.HometaxPDF.common
 
             string str = Encoding.UTF8.GetString(xmlBuffer);
 
-            str.Replace("\n", "\r\n");
+            str = str.Replace("\n", "\r\n");
 
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
@@ -359,7 +359,7 @@ namespace Galrolor.Quamevel.HometaxPDF.common
                 // The whole buffer is decoded regardless of xmlSize.
                 string str = Encoding.UTF8.GetString(xmlBuffer);
 
-                str.Replace("\n", "\r\n");
+                str = str.Replace("\n", "\r\n");
 
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
