@@ -318,7 +318,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                     if (string.IsNullOrEmpty(error))
                     {
                         string xmlText = Encoding.UTF8.GetString(xmlBytes);
-                        xmlText.Replace("\n", "\r\n");
+                        xmlText = xmlText.Replace("\n", "\r\n");
                         XmlDocument xmlDocument = new XmlDocument();
                         xmlDocument.LoadXml(xmlText);
                         XmlNode docType = xmlDocument.SelectSingleNode("/yesone/doc/doc_type");
@@ -881,7 +881,15 @@ namespace Galrolor.Quamevel.HometaxPDF
             if (_parameter.gubun.Contains("multi"))
             {
                 Log.Info("####Multi SWYM0112 Start!!!");
-                MultiProcess();
+                try
+                {
+                    MultiProcess();
+                }
+                catch (Exception ex)
+                {
+                    SplashWindow.SplashClose();
+                    Log.Fatal(ex.Message);
+                }
                 SendNoti(web_manager, 2);
                 Log.Info("####Multi SWYM0112 Start!!!");
                 return;
@@ -959,12 +967,10 @@ namespace Galrolor.Quamevel.HometaxPDF
                                 {
                                     SendResult(web_manager, _parameter.cd_emp, 1, ((JToken)jsonObj["file_name"]).ToString(), ((JToken)jsonObj["err_str"]).ToString());
                                 }
-                                SendNoti(web_manager, 2);
                                 throw new Exception("PDF -> JSON 변환과정에서 오류가 발생하였습니다.");
                             }
                             else if (xml_sum.Count == 0)
                             {
-                                SendNoti(web_manager, 2);
                                 throw new Exception("PDF -> JSON 변환된 데이터가 없습니다.");
                             }
                             //	변환 성공시 암호화 시퀀스 + json 웹서버에 전송
@@ -979,7 +985,6 @@ namespace Galrolor.Quamevel.HometaxPDF
                             if (((JContainer)retObj).Count == 0)
                             {
                                 SendResult(web_manager, _parameter.cd_emp, 1, "", "데이터 암호화 실패");
-                                SendNoti(web_manager, 2);
                                 throw new Exception("암호화 인증키 호출 실패");
                             }
                             jsonParam["j_data"] = QuamevelUtil.AES_encrypt(xml, ((JToken)retObj["key"]).ToString());
@@ -998,12 +1003,10 @@ namespace Galrolor.Quamevel.HometaxPDF
                             try
                             {
                                 SendResult(web_manager, _parameter.cd_emp, 1, "", e.Message);
-                                SendNoti(web_manager, 2);
                             }
                             catch (Exception ee)
                             {
                                 Log.Fatal("PDF 변환과정중 오류가 발생하여 오류내역을 서버에 전송하려했으나 아래의 이유로 실패하였습니다.\r\n\r\n" + ee.Message);
-                                SendNoti(web_manager, 2);
                             }
                         }
                         SendNoti(web_manager, 2);
@@ -1178,7 +1181,6 @@ namespace Galrolor.Quamevel.HometaxPDF
                 if (((JContainer)retObj).Count == 0)
                 {
                     SendResult(web_manager, "", 1, "", "데이터 암호화 실패");
-                    SendNoti(web_manager, 2);
                     throw new Exception("암호화 인증키 호출 실패");
                 }
                 //전송할 사원 리스트 만큼 for
@@ -1270,9 +1272,10 @@ namespace Galrolor.Quamevel.HometaxPDF
                         return file_path;
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
                     dlgOpenState = false;
+                    Log.Fatal(ex.Message);
                 }
                 dlgOpenState = false;
             }
@@ -1591,7 +1594,7 @@ namespace Galrolor.Quamevel.HometaxPDF
             {
                 Log.Info("***Send Noti***:" + noti_step);
                 JObject api_param = JObject.FromObject(new { cno = _parameter.cno, ym_insa = _parameter.ym_insa, user_id = _parameter.user_id, noti_state = noti_step, ty_simple = 1 });
-                if (_parameter.gubun == "multi")
+                if (_parameter.gubun.Contains("multi"))
                 {
                     api_param["ty_upload"] = 2;
                 }
