@@ -40,7 +40,7 @@ namespace QuamevelYETax.Tests
             Assert.Null(manager.ConvertPdfToXml(locked, "wrong", out error));
             Assert.Equal("비밀번호가 틀립니다.", error);
             Assert.Equal("", manager.ConvertPdfToXml(File.ReadAllBytes(locked), "wrong", out error));
-            Assert.Equal("", error);
+            Assert.Equal("비밀번호가 틀립니다.", error);
             Assert.Null(manager.ConvertPdfToXml(Pdf.Plain(Folder, "plain.pdf"), "", out error));
             Assert.Equal("국세청에서 발급된 전자문서가 아닙니다.", error);
             Assert.Null(manager.ConvertPdfToXml(Path.Combine(Folder, "missing.pdf"), "", out error));

@@ -76,8 +76,8 @@ namespace Galrolor.Quamevel.HometaxPDF.common
 
         /// <summary>
         /// This extracts the embedded "XML" attachment from in-memory PDF bytes using the given
-        /// password. It returns an empty string for null or empty input or a non-positive size, and
-        /// no error text is set in those cases.
+        /// password. It returns an empty string for null or empty input, with no error text, and
+        /// for a non-positive size, whose DLL error code becomes the error text.
         /// </summary>
         public string ConvertPdfToXml(byte[] pdf_bytes, string pdf_password, out string errorData)
         {
@@ -96,6 +96,7 @@ namespace Galrolor.Quamevel.HometaxPDF.common
                     fileSize = NTS_GetFileBufEx(pdf_bytes, pdf_bytes.Length, pdf_password, "XML", buf, 0);
                     return ConvertXmlToJson(buf, fileSize, out errorData);
                 }
+                return ConvertXmlToJson(null, fileSize, out errorData);
             }
             return "";
         }
