@@ -400,13 +400,13 @@ namespace Galrolor.Quamevel.HometaxPDF
             JArray errInfo = new JArray();
             foreach (JObject o in error_array)
             {
-                if(((JToken)o["cd_result"]).ToString() == "0")
+                if(o["cd_result"].ToString() == "0")
                 {
                     errInfo.Add(o);
                 }
                 else
                 {
-                    string filename = Path.GetFileName(((JToken)o["file_path"]).ToString());
+                    string filename = Path.GetFileName(o["file_path"].ToString());
                     info.Rows.Add(filename, o["str_result"].ToString());
                 }
             }
@@ -513,7 +513,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                         JObject jsonObject = new JObject();
                         jsonObject = JObject.Parse(jsonResult);
                         target_array = (JArray)jsonObject["data"];
-                        pdfPassword = ((JToken)jsonObject["file_password"]).ToString();
+                        pdfPassword = jsonObject["file_password"].ToString();
                         if (target_array.Count == 0)
                         {
                             Log.Info("***Target Select Fail");
@@ -642,7 +642,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                         _parameter.pdf_data[0].file_dec_data = MSFileByte;
                         _parameter.pdf_data[0].file_name = fileInfo_Tmp.Name;
                         string t_jsonData = MakeJsonToPdfData(ref error_array);
-                        if (((JContainer)error_array).Count > 0)
+                        if (error_array.Count > 0)
                         {
                             throw new Exception("PDF -> JSON 변환과정에서 오류가 발생하였습니다.");
                         }
@@ -650,20 +650,20 @@ namespace Galrolor.Quamevel.HometaxPDF
                         {
                             throw new Exception("PDF -> JSON 변환된 데이터가 없습니다.");
                         }
-                        var jsonObj = JObject.Parse(((JToken)JObject.Parse(t_jsonData)[fileInfo_Tmp.Name]).ToString());
-                        var no_social = ((JToken)jsonObj["doc"][0]["resid"]).ToString();
-                        var nm_krname = ((JToken)jsonObj["doc"][0]["name"]).ToString();
+                        var jsonObj = JObject.Parse(JObject.Parse(t_jsonData)[fileInfo_Tmp.Name].ToString());
+                        var no_social = jsonObj["doc"][0]["resid"].ToString();
+                        var nm_krname = jsonObj["doc"][0]["name"].ToString();
                         foreach (JObject jCheckObj in target_array)
                         {
-                            if (((JToken)jCheckObj["no_social"]).ToString() == no_social)
+                            if (jCheckObj["no_social"].ToString() == no_social)
                             {
-                                process_array.Add(JObject.FromObject(new { cd_emp = ((JToken)jCheckObj["cd_emp"]).ToString(), file_name = _parameter.pdf_data[0].file_name, nm_krname = nm_krname, json_data = t_jsonData, file_size = fileInfo_Tmp.Length, no_social = no_social, file_path = fileInfo_Tmp.FullName }));
+                                process_array.Add(JObject.FromObject(new { cd_emp = jCheckObj["cd_emp"].ToString(), file_name = _parameter.pdf_data[0].file_name, nm_krname = nm_krname, json_data = t_jsonData, file_size = fileInfo_Tmp.Length, no_social = no_social, file_path = fileInfo_Tmp.FullName }));
                                 break;
                             }
                         }
                     }
 
-                    if (((JContainer)process_array).Count == 0)
+                    if (process_array.Count == 0)
                     {
                         Log.Info("***No Matching Data");
                         api_param["status"] = "99";
@@ -673,13 +673,13 @@ namespace Galrolor.Quamevel.HometaxPDF
                         return;
                     }
                     api_param["status"] = "7";
-                    api_param["sc07"] = ((JContainer)process_array).Count.ToString();
+                    api_param["sc07"] = process_array.Count.ToString();
                     api_param["sc09"] = "0";
                     web_manager.API_POST(url, api_param, _parameter.quamevel_sign, _parameter.token, _parameter.cno, "PUT");
 
                     Log.Info("***PDF File Upload and Make data");
                     string url_pdf = web_manager.CombineUrl(_parameter.api, "yetax/pdf/info/pdfscrp/");
-                    for (int sc09_i = 0; sc09_i < ((JContainer)process_array).Count; sc09_i++)
+                    for (int sc09_i = 0; sc09_i < process_array.Count; sc09_i++)
                     {
                         try
                         {
@@ -689,7 +689,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                                 S3DownRet = s3.IssueSignature(_parameter.isalauthorize, "", "application/pdf", ref sigRet, "yetax");
                                 if (S3DownRet == true)
                                 {
-                                    S3DownRet = s3.UploadFile(_parameter.isalauthorize, "application/pdf", ((JToken)jPdfArry["file_path"]).ToString(), sigRet, "yetax");
+                                    S3DownRet = s3.UploadFile(_parameter.isalauthorize, "application/pdf", jPdfArry["file_path"].ToString(), sigRet, "yetax");
                                 }
                                 if (S3DownRet == false)
                                 {
@@ -710,7 +710,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                             {
                                 file_key = sigRet.Url.Substring(idx + 1);
                             }
-                            var InfoArry = new { ym_insa = _parameter.ym_insa, ty_cert = _parameter.isalauthorize == "true" ? "1" : "0", cno = _parameter.cno, ccode = _parameter.ccode, user_id = _parameter.user_id, quamevel_sign = _parameter.quamevel_sign, cd_emp = ((JToken)jPdfArry["cd_emp"]).ToString(), ty = "pdf", pdf_appoint = (new JArray(JObject.FromObject(new { dt_create = DateTime.Now.ToString("yyyyMMdd HHmm"), file_name = ((JToken)jPdfArry["file_name"]).ToString(), file_size = ((JToken)jPdfArry["file_size"]).ToString(), cert_state = "0", file_key = file_key }))) };
+                            var InfoArry = new { ym_insa = _parameter.ym_insa, ty_cert = _parameter.isalauthorize == "true" ? "1" : "0", cno = _parameter.cno, ccode = _parameter.ccode, user_id = _parameter.user_id, quamevel_sign = _parameter.quamevel_sign, cd_emp = jPdfArry["cd_emp"].ToString(), ty = "pdf", pdf_appoint = (new JArray(JObject.FromObject(new { dt_create = DateTime.Now.ToString("yyyyMMdd HHmm"), file_name = jPdfArry["file_name"].ToString(), file_size = jPdfArry["file_size"].ToString(), cert_state = "0", file_key = file_key }))) };
                             JObject jsonParam_PDF = JObject.FromObject(InfoArry);
 
                             string ret = web_manager.API_POST(url_pdf, jsonParam_PDF, _parameter.quamevel_sign, _parameter.token, _parameter.cno, "POST");
@@ -723,11 +723,11 @@ namespace Galrolor.Quamevel.HometaxPDF
                             {
                                 jret.Add(JObject.Parse(ret));
                             }
-                            PdfConvertProcessYETAX(web_manager, url, jsonParam_PDF, ((JToken)jPdfArry["json_data"]).ToString());
+                            PdfConvertProcessYETAX(web_manager, url, jsonParam_PDF, jPdfArry["json_data"].ToString());
                             // 조회 건 수 Update
                             api_param["sc09"] = sc09_i + 1;
                             web_manager.API_POST(url, api_param, _parameter.quamevel_sign, _parameter.token, _parameter.cno, "PUT");
-                            target_param["cd_emp"] = ((JToken)jPdfArry["cd_emp"]).ToString();
+                            target_param["cd_emp"] = jPdfArry["cd_emp"].ToString();
                             web_manager.API_POST(jsonUrl, target_param, _parameter.quamevel_sign, _parameter.token, _parameter.cno, "PUT");
                             continue;
                         }
@@ -785,7 +785,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                 }
                 Log.Info("***Convert Pdf To Json");
                 string t_jsonData = MakeJsonToPdfData(ref error_array);
-                if (((JContainer)error_array).Count > 0)
+                if (error_array.Count > 0)
                 {
                     throw new Exception("PDF -> JSON 변환과정에서 오류가 발생하였습니다.");
                 }
@@ -826,11 +826,11 @@ namespace Galrolor.Quamevel.HometaxPDF
             string ret = web_manager.API_POST(url, jsonParam, _parameter.quamevel_sign, _parameter.token, _parameter.cno, "POST");
             Log.Debug("***RET GET KEY : " + ret);
             var retObj = JObject.Parse(ret);
-            if (((JContainer)retObj).Count == 0)
+            if (retObj.Count == 0)
             {
                 throw new Exception("암호화 인증키 호출 실패");
             }
-            jsonParam["j_data"] = QuamevelUtil.AES_encrypt(result, ((JToken)retObj["key"]).ToString());
+            jsonParam["j_data"] = QuamevelUtil.AES_encrypt(result, retObj["key"].ToString());
             if (_parameter.menu == "swym0112")
             {
                 url = web_manager.CombineUrl(_parameter.api, "swym0112/pdf/agent/");
@@ -844,7 +844,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                 url = web_manager.CombineUrl(_parameter.api, "yetax/pdf/agent/");
             }
             Log.Info("***POST Json Data");
-            Log.Info(((JToken)jsonParam["j_data"]).ToString());
+            Log.Info(jsonParam["j_data"].ToString());
             ret = web_manager.API_POST(url, jsonParam, _parameter.quamevel_sign, _parameter.token, _parameter.cno, "POST");
             Log.Debug("***RET POST Json Data : " + ret);
             Log.Info("***POST Success Result");
@@ -961,11 +961,11 @@ namespace Galrolor.Quamevel.HometaxPDF
                                     jsonParam["cno_taxnum"] = _parameter.cno_taxnum;
                                 }
                             }
-                            if (((JContainer)error_array).Count > 0)
+                            if (error_array.Count > 0)
                             {
                                 foreach (JObject jsonObj in error_array)
                                 {
-                                    SendResult(web_manager, _parameter.cd_emp, 1, ((JToken)jsonObj["file_name"]).ToString(), ((JToken)jsonObj["err_str"]).ToString());
+                                    SendResult(web_manager, _parameter.cd_emp, 1, jsonObj["file_name"].ToString(), jsonObj["err_str"].ToString());
                                 }
                                 throw new Exception("PDF -> JSON 변환과정에서 오류가 발생하였습니다.");
                             }
@@ -982,15 +982,15 @@ namespace Galrolor.Quamevel.HometaxPDF
                             string ret = web_manager.API_POST(url, jsonParam, _parameter.quamevel_sign, _parameter.token, _parameter.cno, "POST");
                             Log.Debug("***RET GET KEY : " + ret);
                             var retObj = JObject.Parse(ret);
-                            if (((JContainer)retObj).Count == 0)
+                            if (retObj.Count == 0)
                             {
                                 SendResult(web_manager, _parameter.cd_emp, 1, "", "데이터 암호화 실패");
                                 throw new Exception("암호화 인증키 호출 실패");
                             }
-                            jsonParam["j_data"] = QuamevelUtil.AES_encrypt(xml, ((JToken)retObj["key"]).ToString());
+                            jsonParam["j_data"] = QuamevelUtil.AES_encrypt(xml, retObj["key"].ToString());
                             url = web_manager.CombineUrl(_parameter.api, "swym0112/pdf/agent/");
                             Log.Info("***POST Json Data");
-                            Log.Info(((JToken)jsonParam["j_data"]).ToString());
+                            Log.Info(jsonParam["j_data"].ToString());
                             ret = web_manager.API_POST(url, jsonParam, _parameter.quamevel_sign, _parameter.token, _parameter.cno, "POST");
                             Log.Debug("***RET POST Json Data : " + ret);
                             SendResult(web_manager, _parameter.cd_emp, 0, "", "전송성공");
@@ -1178,7 +1178,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                 string ret = web_manager.API_POST(url, jsonParam, _parameter.quamevel_sign, _parameter.token, _parameter.cno, "POST");
                 Log.Debug("***RET GET KEY : " + ret);
                 var retObj = JObject.Parse(ret);
-                if (((JContainer)retObj).Count == 0)
+                if (retObj.Count == 0)
                 {
                     SendResult(web_manager, "", 1, "", "데이터 암호화 실패");
                     throw new Exception("암호화 인증키 호출 실패");
@@ -1196,7 +1196,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                     }
                     else
                     {
-                        string json = ((JObject)dirsum[tmpEmp]).ToString();
+                        string json = dirsum[tmpEmp].ToString();
                         if (string.IsNullOrEmpty(json))
                         {
                             SendResult(web_manager, tmpEmp, 1, "", "해당 사원에 대한 데이터가 없습니다.");
@@ -1204,10 +1204,10 @@ namespace Galrolor.Quamevel.HometaxPDF
                         {
                             try
                             {
-                                jsonParam["j_data"] = QuamevelUtil.AES_encrypt(json, ((JToken)retObj["key"]).ToString());
+                                jsonParam["j_data"] = QuamevelUtil.AES_encrypt(json, retObj["key"].ToString());
                                 url = web_manager.CombineUrl(_parameter.api, "swym0112/pdf/agent/");
                                 Log.Info("***POST Json Data");
-                                Log.Info(((JToken)jsonParam["j_data"]).ToString());
+                                Log.Info(jsonParam["j_data"].ToString());
                                 ret = web_manager.API_POST(url, jsonParam, _parameter.quamevel_sign, _parameter.token, _parameter.cno, "POST");
                                 Log.Debug("***RET POST Json Data : " + ret);
                                 SendResult(web_manager, tmpEmp, 0, "", "전송성공");

@@ -230,11 +230,11 @@ namespace Galrolor.Quamevel.HometaxPDF.common
 
             bool bIsFormSame = false;
             var nodeList = xmlDoc.SelectNodes(@"/yesone/form");
-            foreach (var item in nodeList)
+            foreach (XmlNode item in nodeList)
             {
                 // The form code is read from the first attribute of each form node, whatever its
                 // name, so attribute order in the XML matters.
-                string formcode = ((XmlNode)item).Attributes[0].Value;
+                string formcode = item.Attributes[0].Value;
                 if (formcodeList.Contains(formcode) == true)
                 {
                     bIsFormSame = true;
@@ -303,9 +303,9 @@ namespace Galrolor.Quamevel.HometaxPDF.common
 
             bool bIsFormSame = false;
             var nodeList = xmlDoc.SelectNodes(@"/yesone/form");
-            foreach (var item in nodeList)
+            foreach (XmlNode item in nodeList)
             {
-                string formcode = ((XmlNode)item).Attributes[0].Value;
+                string formcode = item.Attributes[0].Value;
                 if (formcodeList.Contains(formcode) == true)
                 {
                     bIsFormSame = true;
