@@ -95,8 +95,7 @@ namespace Galrolor.Quamevel.HometaxPDF
         public void PdfConvertProcessSwym0117_upload()
         {
             _parameter.cno_taxnum = _parameter.cno;
-            var ext_json = JsonConvert.DeserializeObject(_parameter.ext_data);
-            JObject extParam = (JObject)ext_json;
+            JObject extParam = (JObject)JsonConvert.DeserializeObject(_parameter.ext_data);
             JArray error_array = new JArray();
             if(extParam != null && extParam["cno_list"] != null)
             {
@@ -510,8 +509,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                     try
                     {
                         string jsonResult = web_manager.API_POST(jsonUrl, target_param, _parameter.quamevel_sign, _parameter.token, _parameter.cno, "POST");
-                        JObject jsonObject = new JObject();
-                        jsonObject = JObject.Parse(jsonResult);
+                        JObject jsonObject = JObject.Parse(jsonResult);
                         target_array = (JArray)jsonObject["data"];
                         pdfPassword = jsonObject["file_password"].ToString();
                         if (target_array.Count == 0)
@@ -570,8 +568,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                         throw new Exception("잘못된 파일 이름입니다.");
                     }
                     Directory.CreateDirectory(zipPath);
-                    bool S3DownRet;
-                    S3DownRet = s3.IssueSignature(_parameter.isalauthorize, _parameter.newfilename, "application/zip", ref sigRet, "yetax");
+                    bool S3DownRet = s3.IssueSignature(_parameter.isalauthorize, _parameter.newfilename, "application/zip", ref sigRet, "yetax");
                     if (S3DownRet == true)
                     {
                         S3DownRet = s3.DownloadFile(sigRet, zipOrgFilePath);
@@ -746,7 +743,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                                     }
                                 }
                                 string resultUrl = web_manager.CombineUrl(_parameter.api, "yetax/pdf/agent/result/");
-                                string ret = web_manager.API_POST(resultUrl, jsonParam, _parameter.quamevel_sign, _parameter.token, _parameter.cno, "POST");
+                                web_manager.API_POST(resultUrl, jsonParam, _parameter.quamevel_sign, _parameter.token, _parameter.cno, "POST");
                             }
                             catch (Exception ee)
                             {
@@ -774,8 +771,7 @@ namespace Galrolor.Quamevel.HometaxPDF
             {
                 Log.Info("***File Base64 Decoding");
                 _parameter.DecodeBase64PdfData();
-                var jsonParam_ = new { cno = _parameter.cno, ym_insa = _parameter.ym_insa, user_id = _parameter.user_id, cd_emp = _parameter.cd_emp, ext_data = _parameter.ext_data };
-                JObject jsonParam = JObject.FromObject(jsonParam_);
+                JObject jsonParam = JObject.FromObject(new { cno = _parameter.cno, ym_insa = _parameter.ym_insa, user_id = _parameter.user_id, cd_emp = _parameter.cd_emp, ext_data = _parameter.ext_data });
                 if (!string.IsNullOrEmpty(_parameter.cno_taxnum))
                 {
                     if (_parameter.cno != _parameter.cno_taxnum)
@@ -809,7 +805,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                         }
                     }
                     url = web_manager.CombineUrl(_parameter.api, "yetax/pdf/agent/result/");
-                    string ret = web_manager.API_POST(url, jsonParam, _parameter.quamevel_sign, _parameter.token, _parameter.cno, "POST");
+                    web_manager.API_POST(url, jsonParam, _parameter.quamevel_sign, _parameter.token, _parameter.cno, "POST");
                 }
                 catch (Exception ee)
                 {
@@ -818,9 +814,8 @@ namespace Galrolor.Quamevel.HometaxPDF
             }
         }
 
-        private void PdfConvertProcessYETAX(QuamevelWebManager web_manager, string url, JObject _api_param, string result)
+        private void PdfConvertProcessYETAX(QuamevelWebManager web_manager, string url, JObject jsonParam, string result)
         {
-            var jsonParam = _api_param;
             url = web_manager.CombineUrl(_parameter.api, "yetax/encrypt/");
             Log.Info("***GET Key");
             string ret = web_manager.API_POST(url, jsonParam, _parameter.quamevel_sign, _parameter.token, _parameter.cno, "POST");
@@ -943,7 +938,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                         xml = xml_sum.ToString();
                         try
                         {
-                            var jsonParam_ = new
+                            JObject jsonParam = JObject.FromObject(new
                             {
                                 cno = _parameter.cno,
                                 ym_insa = _parameter.ym_insa,
@@ -952,8 +947,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                                 ext_data = _parameter.ext_data,
                                 ty_simple = isSimple == true ? 2 : 1,
                                 ext_data1 = _parameter.ext_data1
-                            };
-                            JObject jsonParam = JObject.FromObject(jsonParam_);
+                            });
                             if (!string.IsNullOrEmpty(_parameter.cno_taxnum))
                             {
                                 if (_parameter.cno != _parameter.cno_taxnum)
@@ -1031,11 +1025,9 @@ namespace Galrolor.Quamevel.HometaxPDF
             string xml;
             string err_str;
             HometaxPdfManager hometaxPdfManager = new HometaxPdfManager();
-            int tmpInt;
             try
             {
-                tmpInt = Int32.Parse(_parameter.ty_convert);
-                hometaxPdfManager.ConvertType = tmpInt;
+                hometaxPdfManager.ConvertType = Int32.Parse(_parameter.ty_convert);
             }catch
             {
                 //만약 숫자가 안날아 온다면 무시하고 기본 변환모드로 넘어감 (별도 에러 FLAG는 넣지 않음)

@@ -432,7 +432,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                 {
                     using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
                     {
-                        strReturn = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("UTF-8"), true).ReadToEnd();
+                        strReturn = reader.ReadToEnd();
                     }
                 }
             }

@@ -35,8 +35,6 @@ namespace Zalvinor.Quamevel.YETax
                     return retVal;
                 }
 
-                Classes.ResultObject newResult = new Classes.ResultObject();
-
                 switch (data.Property("Method").Value.ToString())
                 {
                   case "AgentCheck":

@@ -109,7 +109,7 @@ namespace Galrolor.Quamevel.HometaxPDF.common
                 JOres = JObject.Parse(param);
             }catch(Exception e)
             {
-                Zalvinor.Quamevel.Log.Log.Error(string.Format("StringToJObject : {0} / {1}", e.Message, e.ToString()));
+                Log.Error(string.Format("StringToJObject : {0} / {1}", e.Message, e.ToString()));
             }
             return JOres;
         }

@@ -226,19 +226,15 @@ namespace Galrolor.Quamevel.HometaxPDF.common
             string orgFileName = "";
             int start_idx = _signature.Url.LastIndexOf('/');
             if (start_idx > 0) { orgFileName = _signature.Url.Substring(start_idx + 1); }
-            string transFileName = orgFileName;
-            string realFileName = Path.GetExtension(_filePath).Replace(".", ""); ;
+            string realFileName = Path.GetExtension(_filePath).Replace(".", "");
             string realname = Path.GetFileName(_filePath);
 
             string apiUrl_signature = "/ObjectStorageCommon/services/common";
             string timestamp = Convert.ToInt64((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0).ToLocalTime()).TotalSeconds).ToString();
             try
             {
-                string HashKey_Data = _Hash_key;
-
-
                 SHA256Managed crypt = new SHA256Managed();
-                byte[] crypto = crypt.ComputeHash(Encoding.ASCII.GetBytes(HashKey_Data + timestamp));
+                byte[] crypto = crypt.ComputeHash(Encoding.ASCII.GetBytes(_Hash_key + timestamp));
 
                 string transaction_id = GetRandomPassword(10);
                 string param_value = $"{apiUrl_signature}{timestamp}{transaction_id}";
