@@ -294,7 +294,7 @@ namespace Galrolor.Quamevel.HometaxPDF
                 {
                     return; 
                 }
-                directoryPath = invoker.InvokeDialog1.SelectedPath;
+                directoryPath = invoker.InvokeFolderDialog.SelectedPath;
                 WriteIniFile("swym0117", "DirectoryPath", directoryPath);
             }
             JArray error_array = new JArray();
@@ -327,9 +327,9 @@ namespace Galrolor.Quamevel.HometaxPDF
                             XmlNode docYear = xmlDocument.SelectSingleNode("/yesone/doc/att_year");
                             if (docYear != null && docYear.InnerText == _parameter.ym_insa)
                             {
-                                XmlNodeList fL = xmlDocument.SelectNodes("/yesone/form");
+                                XmlNodeList formNodes = xmlDocument.SelectNodes("/yesone/form");
                                 XmlNode formNode = null;
-                                foreach (XmlNode node in fL)
+                                foreach (XmlNode node in formNodes)
                                 {
                                     if (node.Attributes["form_cd"].Value == "A101Y")
                                     {
@@ -337,10 +337,10 @@ namespace Galrolor.Quamevel.HometaxPDF
                                         break;
                                     }
                                 }
-                                XmlNodeList faL2 = formNode.ChildNodes;
-                                XmlNode empNode = faL2[0];
-                                string endDt = faL2[0].Attributes["dtyEndDt"].Value;
-                                foreach (XmlNode node in faL2)
+                                XmlNodeList manNodes = formNode.ChildNodes;
+                                XmlNode empNode = manNodes[0];
+                                string endDt = manNodes[0].Attributes["dtyEndDt"].Value;
+                                foreach (XmlNode node in manNodes)
                                 {
                                     if (int.Parse(endDt) < int.Parse(node.Attributes["dtyEndDt"].Value))
                                     {
@@ -1248,8 +1248,8 @@ namespace Galrolor.Quamevel.HometaxPDF
                     if (dr == DialogResult.OK)
                     {
                         dlgOpenState = false;
-                        string directory = invoker.InvokeDialog1.SelectedPath;
-                        WriteIniFile("swym0112", "folderpath", invoker.InvokeDialog1.SelectedPath);
+                        string directory = invoker.InvokeFolderDialog.SelectedPath;
+                        WriteIniFile("swym0112", "folderpath", invoker.InvokeFolderDialog.SelectedPath);
                         if (Directory.Exists(directory) == false)
                         {
                             MessageBox.Show("PDF파일 경로를 찾을 수 없습니다. 다시 확인 바랍니다.");

@@ -156,7 +156,7 @@ namespace Galrolor.Quamevel.HometaxPDF
     public class Invoker
     {
         public OpenFileDialog InvokeDialog;
-        public FolderBrowserDialog InvokeDialog1;
+        public FolderBrowserDialog InvokeFolderDialog;
         private DialogResult InvokeResult;
         private int gubun;
         private string path;
@@ -172,7 +172,7 @@ namespace Galrolor.Quamevel.HometaxPDF
             if (_gubun == 0)
                 InvokeDialog = new OpenFileDialog();
             else
-                InvokeDialog1 = new FolderBrowserDialog();
+                InvokeFolderDialog = new FolderBrowserDialog();
 
             path = _path;
         }
@@ -203,10 +203,10 @@ namespace Galrolor.Quamevel.HometaxPDF
             {
                 using (Form f = new Form() { TopMost = true, WindowState = FormWindowState.Minimized, ShowInTaskbar = true, Size = new System.Drawing.Size(0, 0), FormBorderStyle = FormBorderStyle.None })
                 {
-                    InvokeDialog1.SelectedPath = path;
+                    InvokeFolderDialog.SelectedPath = path;
                     Win32ApiHelper.ForceForegroundWindow(f.Handle);
 
-                    InvokeResult = InvokeDialog1.ShowDialog(f);
+                    InvokeResult = InvokeFolderDialog.ShowDialog(f);
                 }
             }
 
@@ -222,7 +222,7 @@ namespace Galrolor.Quamevel.HometaxPDF
     public class Invoker_old
     {
         public OpenFileDialog InvokeDialog;
-        public FolderBrowserDialog InvokeDialog1;
+        public FolderBrowserDialog InvokeFolderDialog;
         private Thread InvokeThread;
         private DialogResult InvokeResult;
         private int gubun;
@@ -235,7 +235,7 @@ namespace Galrolor.Quamevel.HometaxPDF
             if (_gubun == 0)
                 InvokeDialog = new OpenFileDialog();
             else
-                InvokeDialog1 = new FolderBrowserDialog();
+                InvokeFolderDialog = new FolderBrowserDialog();
 
             path = _path;
 
@@ -277,10 +277,10 @@ namespace Galrolor.Quamevel.HometaxPDF
             {
                 using (Form f = new Form() { TopMost = true, WindowState = FormWindowState.Minimized, ShowInTaskbar = true, Size = new System.Drawing.Size(0, 0), FormBorderStyle = FormBorderStyle.None })
                 {
-                    InvokeDialog1.SelectedPath = path;
+                    InvokeFolderDialog.SelectedPath = path;
                     Win32ApiHelper.ForceForegroundWindow(f.Handle);
 
-                    InvokeResult = InvokeDialog1.ShowDialog(f);
+                    InvokeResult = InvokeFolderDialog.ShowDialog(f);
                 }
             }
         }

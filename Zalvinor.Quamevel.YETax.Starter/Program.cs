@@ -9,12 +9,11 @@ namespace Zalvinor.Quamevel.YETax.Starter
         [STAThread]
         static void Main(string[] args)
         {
-            string pToken = Path.Combine(System.Windows.Forms.Application.StartupPath, "report");
-            if (File.Exists(pToken))
+            string reportPath = Path.Combine(System.Windows.Forms.Application.StartupPath, "report");
+            if (File.Exists(reportPath))
             {
-                string temp = System.IO.File.ReadAllText(pToken);
-                string pArg = AES_decrypt(temp);
-                File.Delete(pToken);
+                string pArg = AES_decrypt(File.ReadAllText(reportPath));
+                File.Delete(reportPath);
 
                 // 코드 중복 최소화를 위해 별도 라이브러리를 ReferencePath에 넣고 참조하여 사용한다.
                 Galrolor.Quamevel.HometaxPDF.QuamevelHometaxPDF PDF = new Galrolor.Quamevel.HometaxPDF.QuamevelHometaxPDF();

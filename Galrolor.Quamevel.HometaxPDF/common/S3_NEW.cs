@@ -226,7 +226,7 @@ namespace Galrolor.Quamevel.HometaxPDF.common
             string orgFileName = "";
             int start_idx = _signature.Url.LastIndexOf('/');
             if (start_idx > 0) { orgFileName = _signature.Url.Substring(start_idx + 1); }
-            string realFileName = Path.GetExtension(_filePath).Replace(".", "");
+            string extension = Path.GetExtension(_filePath).Replace(".", "");
             string realname = Path.GetFileName(_filePath);
 
             string apiUrl_signature = "/ObjectStorageCommon/services/common";
@@ -267,7 +267,7 @@ namespace Galrolor.Quamevel.HometaxPDF.common
                 req.Headers.Add("transaction-id", transaction_id);
                 using (var streamWriter = new StreamWriter(req.GetRequestStream()))
                 {
-                    string parsedContent = $"isAlAuthorize={isAlAuthorize}&BucketType=C&ServiceKey=&ServiceCode={service}&cno={_Cno}&FileName={orgFileName}&Ext={realFileName}&realFileName={realname}&isPublicURL=true";
+                    string parsedContent = $"isAlAuthorize={isAlAuthorize}&BucketType=C&ServiceKey=&ServiceCode={service}&cno={_Cno}&FileName={orgFileName}&Ext={extension}&realFileName={realname}&isPublicURL=true";
                     
 
                     streamWriter.Write(parsedContent);
